@@ -185,11 +185,11 @@ namespace ImageSearch.Module
                     {
                         if (inputUrl.StartsWith("/"))
                         {
-                            inputUrl = GetParentHost(parentUrl) + inputUrl;
+                            inputUrl = GetParentHost(parentUrl) + inputUrl.Substring(1, inputUrl.Length - 1);
                         }
                         else
                         {
-                            inputUrl = GetParentHost(parentUrl) + inputUrl.Substring(1, inputUrl.Length - 1);
+                            inputUrl = GetParentHost(parentUrl) + inputUrl;
                         }
                     }
                 }
@@ -344,11 +344,11 @@ namespace ImageSearch.Module
                 {
                     if (imageUrl.StartsWith("/"))
                     {
-                        imageUrl = GetParentHost(parentUrl) + imageUrl;
+                        imageUrl = GetParentHost(parentUrl) + imageUrl.Substring(1, imageUrl.Length - 1);
                     }
                     else
                     {
-                        imageUrl = GetParentHost(parentUrl) + imageUrl.Substring(1, imageUrl.Length - 1);
+                        imageUrl = GetParentHost(parentUrl) + imageUrl;
                     }
                 }
             }

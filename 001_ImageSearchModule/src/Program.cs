@@ -1,0 +1,20 @@
+using ImageSearch.Module;
+using System;
+using System.Windows.Forms;
+
+namespace ImageSearch
+{
+    internal static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        private static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new FormMain());
+        }
+    }
+}
