@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -96,7 +97,10 @@ namespace ImageSearch.Module
                 return;
             }
             _CurrectAppDB = new AppDB();
-            _CurrectAppDB.ReadXml(_XMLFile);
+            using (FileStream stream = File.OpenRead(_XMLFile))
+            {
+                _CurrectAppDB.ReadXml(stream);
+            }
             ShowLine(string.Format("已加载任务{0}：{1}个地址，{2}个过滤字符串。", _XMLFile, _CurrectAppDB.DownloadUrls.Rows.Count, _CurrectAppDB.DownloadUrlFilters.Rows.Count));
         }
 
