@@ -63,8 +63,19 @@ namespace ProofsAndAlgorithms.Tests
             Assert.Equal(new[] { "/in/index.html", "/in/missing.html", "/in/page2.html" }, _site.Requests);
             Assert.Equal(new[] { 2, 2 }, _pages.Select(page => page.Deepth));
             Assert.Equal(2, _errors.Count);
-            Assert.Contains("page2.html已经尝试过，本次放弃。", _errors);
+            Assert.Contains(_site.Root + "in/page2.html已经尝试过，本次放弃。", _errors);
             Assert.Equal(1, _finished);
+        }
+
+        [Fact]
+        public void FollowsTheSameHrefOnPagesInTwoFolders()
+        {
+            _site.Add("/in/index.html", "<a href=\"a/p.html\">x</a><a href=\"b/p.html\">x</a>");
+            _site.Add("/in/a/p.html", "<a href=\"q.html\">x</a>");
+            _site.Add("/in/b/p.html", "<a href=\"q.html\">x</a>");
+            Crawl("in/index.html", 4).DownloadData();
+
+            Assert.Equal(new[] { "/in/index.html", "/in/a/p.html", "/in/a/q.html", "/in/b/p.html", "/in/b/q.html" }, _site.Requests);
         }
 
         [Fact]

@@ -153,15 +153,6 @@ namespace ImageSearch.Module
                 // The shared stop flag is checked once per page, so a stop takes effect at the
                 // next page or image.
                 if (FormMain._IsStop) return;
-                // The address is recorded before it is made absolute, so duplicates are matched on
-                // the raw href text. Marking it before the fetch stops link cycles from recursing
-                // forever.
-                if (_ScanedUrlList.Where(v1 => v1 == inputUrl).Count() != 0)
-                {
-                    if (CollectError != null) CollectError(this, new Exception(string.Format("{0}已经尝试过，本次放弃。", inputUrl)));
-                    return;
-                }
-                _ScanedUrlList.Add(inputUrl);
 
                 if (inputUrl.StartsWith("//"))
                 {
@@ -193,6 +184,15 @@ namespace ImageSearch.Module
                         }
                     }
                 }
+                // The address is recorded once it is made absolute, so the same href text on pages
+                // in different folders names different pages. Marking it before the fetch stops link
+                // cycles from recursing forever.
+                if (_ScanedUrlList.Where(v1 => v1 == inputUrl).Count() != 0)
+                {
+                    if (CollectError != null) CollectError(this, new Exception(string.Format("{0}已经尝试过，本次放弃。", inputUrl)));
+                    return;
+                }
+                _ScanedUrlList.Add(inputUrl);
 
 
 
