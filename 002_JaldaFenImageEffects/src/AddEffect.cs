@@ -69,6 +69,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if ( ! File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap addImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(AddImagePath))
                 {
                     using (Bitmap sourceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(SourceImagePath))
@@ -111,7 +113,7 @@ namespace JaldaFen.ImageEffects
 
         /// <summary>
         /// This removes the whole folder, which every AddEffect built on the same start path
-        /// shares. The finalizer also calls it.
+        /// shares.
         /// </summary>
         public void Dispose()
         {
@@ -126,11 +128,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~AddEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -62,17 +62,19 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
-                Bitmap srcImg = new Bitmap(SourceImagePath);
-                srcImg = new AForge.Imaging.Filters.BrightnessCorrection() { AdjustValue = AjustValue }.Apply(srcImg);
-                srcImg.Save(sb.ToString(), ImageFormat.Png);
-                srcImg.Dispose();
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
+                using (Bitmap srcImg = new Bitmap(SourceImagePath))
+                using (Bitmap result = new AForge.Imaging.Filters.BrightnessCorrection() { AdjustValue = AjustValue }.Apply(srcImg))
+                {
+                    result.Save(sb.ToString(), ImageFormat.Png);
+                }
             }
             return sb.ToString();
         }
 
         /// <summary>
-        /// This removes the folder shared by every BrightnessEffect on the same start path. It also
-        /// runs from the finalizer.
+        /// This removes the folder shared by every BrightnessEffect on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -87,11 +89,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~BrightnessEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -69,6 +69,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap differenceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(DifferenceImagePath))
                 {
                     using (Bitmap sourceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(SourceImagePath))
@@ -112,7 +114,7 @@ namespace JaldaFen.ImageEffects
 
         /// <summary>
         /// This deletes the folder shared by all DifferenceEffect instances on the same start path.
-        /// The finalizer calls it as well.
+        ///
         /// </summary>
         public void Dispose()
         {
@@ -127,11 +129,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~DifferenceEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -80,6 +80,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 // The flip is applied to the in-memory copy only, and the result goes to the cache
                 // path, so the source file stays unchanged.
                 using (Image srcImg = System.Drawing.Image.FromFile(SourceImagePath))
@@ -92,8 +94,7 @@ namespace JaldaFen.ImageEffects
         }
 
         /// <summary>
-        /// This removes the folder shared by every FlipEffect on the same start path. It also runs
-        /// from the finalizer.
+        /// This removes the folder shared by every FlipEffect on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -108,11 +109,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~FlipEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -59,19 +59,21 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
-                Bitmap srcImg = new Bitmap(SourceImagePath);
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 // GrayscaleBT709 returns a new 8bpp grayscale image, so the saved PNG is 8bpp
                 // whatever the source format was.
-                srcImg = new AForge.Imaging.Filters.GrayscaleBT709().Apply(srcImg);
-                srcImg.Save(sb.ToString(), ImageFormat.Png);
-                srcImg.Dispose();
+                using (Bitmap srcImg = new Bitmap(SourceImagePath))
+                using (Bitmap result = new AForge.Imaging.Filters.GrayscaleBT709().Apply(srcImg))
+                {
+                    result.Save(sb.ToString(), ImageFormat.Png);
+                }
             }
             return sb.ToString();
         }
 
         /// <summary>
-        /// This deletes the folder shared by all GrayEffect instances on the same start path. The
-        /// finalizer calls it too.
+        /// This deletes the folder shared by all GrayEffect instances on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -86,11 +88,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~GrayEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -69,6 +69,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap intersectImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(IntersectImagePath))
                 {
                     using (Bitmap sourceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(SourceImagePath))
@@ -110,8 +112,7 @@ namespace JaldaFen.ImageEffects
         }
 
         /// <summary>
-        /// This removes the folder shared by every IntersectEffect on the same start path. The
-        /// finalizer calls it too.
+        /// This removes the folder shared by every IntersectEffect on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -126,11 +127,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~IntersectEffect()
-        {
-            Dispose();
         }
     }
 }

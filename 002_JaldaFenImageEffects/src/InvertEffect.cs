@@ -59,19 +59,21 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
-                Bitmap srcImg = new Bitmap(SourceImagePath);
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 // Each channel becomes 255 minus its value, e.g. 30 becomes 225. Apply returns a
                 // new image.
-                srcImg = new AForge.Imaging.Filters.Invert().Apply(srcImg);
-                srcImg.Save(sb.ToString(), ImageFormat.Png);
-                srcImg.Dispose();
+                using (Bitmap srcImg = new Bitmap(SourceImagePath))
+                using (Bitmap result = new AForge.Imaging.Filters.Invert().Apply(srcImg))
+                {
+                    result.Save(sb.ToString(), ImageFormat.Png);
+                }
             }
             return sb.ToString();
         }
 
         /// <summary>
-        /// This deletes the folder shared by all InvertEffect instances on the same start path. The
-        /// finalizer also calls it.
+        /// This deletes the folder shared by all InvertEffect instances on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -86,11 +88,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~InvertEffect()
-        {
-            Dispose();
         }
     }
 }

@@ -68,6 +68,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if ( ! File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap maskImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(MaskImagePath))
                 {
                     using (Bitmap sourceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(SourceImagePath))
@@ -106,8 +108,7 @@ namespace JaldaFen.ImageEffects
         }
 
         /// <summary>
-        /// This removes the folder shared by every MaskEffect on the same start path. The finalizer
-        /// also calls it.
+        /// This removes the folder shared by every MaskEffect on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -122,11 +123,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~MaskEffect()
-        {
-            Dispose();
         }
     }
 }

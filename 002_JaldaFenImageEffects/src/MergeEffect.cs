@@ -70,6 +70,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if ( ! File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap mergeImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(MergeImagePath))
                 {
                     using (Bitmap sourceImg = JaldaFen.ImageEffects.EffectHelper.LoadImageFromFile(SourceImagePath))
@@ -111,8 +113,7 @@ namespace JaldaFen.ImageEffects
         }
 
         /// <summary>
-        /// This deletes the folder shared by all MergeEffect instances on the same start path. The
-        /// finalizer calls it too.
+        /// This deletes the folder shared by all MergeEffect instances on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -127,11 +128,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~MergeEffect()
-        {
-            Dispose();
         }
     }
 }

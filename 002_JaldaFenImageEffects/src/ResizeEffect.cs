@@ -62,6 +62,8 @@ namespace JaldaFen.ImageEffects
             sb.Append(".PNG");
             if (!File.Exists(sb.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap srcImg = EffectHelper.LoadImageFromFile(SourceImagePath))
                 {
                     using (Bitmap result = new Bitmap(srcImg, Width, Height))
@@ -74,8 +76,7 @@ namespace JaldaFen.ImageEffects
         }
 
         /// <summary>
-        /// This deletes the folder shared by all ResizeEffect instances on the same start path. The
-        /// finalizer calls it too.
+        /// This deletes the folder shared by all ResizeEffect instances on the same start path.
         /// </summary>
         public void Dispose()
         {
@@ -90,11 +91,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw ex;
             }
-        }
-
-        ~ResizeEffect()
-        {
-            Dispose();
         }
     }
 }

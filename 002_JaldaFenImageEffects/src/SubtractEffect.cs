@@ -73,6 +73,8 @@ namespace JaldaFen.ImageEffects
             // An existing cached file is returned as it is, without loading either image again.
             if (!File.Exists(saveFileName.ToString()))
             {
+                // Dispose on another instance may have removed the shared folder.
+                Directory.CreateDirectory(TempSavePath);
                 using (Bitmap sImage = EffectHelper.LoadImageFromFile(SubtractImagePath))
                 using (Bitmap dImage = EffectHelper.LoadImageFromFile(SourceImagePath))
                 {   
@@ -124,10 +126,6 @@ namespace JaldaFen.ImageEffects
             {
                 throw e;
             }
-        }
-        ~SubtractEffect()
-        {
-            Dispose();
         }
         #endregion
     }
