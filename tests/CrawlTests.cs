@@ -55,7 +55,7 @@ namespace ProofsAndAlgorithms.Tests
         [Fact]
         public void FollowsLinksWithinDepthAndFragmentsOnceEach()
         {
-            _site.Add("/in/index.html", "<a href=\"missing.html\">x</a><a href='page2.html'>x</a><a href=\"deep/page3.html\">x</a>"
+            _site.Add("/in/index.html", "<a href=\"/in/missing.html\">x</a><a href='page2.html'>x</a><a href=\"deep/page3.html\">x</a>"
                 + "<a href=\"" + _site.Root + "out/page4.html\">x</a><a href=\"skip.html\">x</a>");
             _site.Add("/in/page2.html", "<a href=\"page2.html\">x</a>");
             Crawl("in/index.html").DownloadData();
@@ -84,13 +84,13 @@ namespace ProofsAndAlgorithms.Tests
             _site.Add("/in/index.html", "<img src=\"a.jpg\"><img src='/b.png'><img src=\"a.jpg\"><img src=\"c.gif\"><img src=\"d.bmp\">"
                 + "<img src=\"small.jpg\"><img src=\"big.png\"><img src=\"missing.png\">");
             _site.Add("/in/a.jpg", 1500);
-            _site.Add("/in/b.png", 1500);
+            _site.Add("/b.png", 1500);
             _site.Add("/in/small.jpg", 1000);
             _site.Add("/in/big.png", 2049);
             Crawl("in/index.html").DownloadData();
 
-            Assert.Equal(new[] { "/in/index.html", "/in/a.jpg", "/in/b.png", "/in/small.jpg", "/in/big.png", "/in/missing.png" }, _site.Requests);
-            Assert.Equal(new[] { _site.Root + "in/a.jpg", _site.Root + "in/b.png" }, _images.Select(image => image.Url));
+            Assert.Equal(new[] { "/in/index.html", "/in/a.jpg", "/b.png", "/in/small.jpg", "/in/big.png", "/in/missing.png" }, _site.Requests);
+            Assert.Equal(new[] { _site.Root + "in/a.jpg", _site.Root + "b.png" }, _images.Select(image => image.Url));
             Assert.All(_images, image => Assert.Equal(1500, new FileInfo(image.LocalFile).Length));
             Assert.Equal(new[] { "图片大小1KB", "图片大小1KB" }, _images.Select(image => image.DoMesssage));
             Assert.Equal(3, _errors.Count);

@@ -176,7 +176,7 @@ namespace ImageSearch.Module
                     {
                         if (inputUrl.StartsWith("/"))
                         {
-                            inputUrl = GetParentHost(parentUrl) + inputUrl.Substring(1, inputUrl.Length - 1);
+                            inputUrl = Regex.Match(parentUrl, "http[s]?://[^/]+", RegexOptions.IgnoreCase).Value + inputUrl;
                         }
                         else
                         {
@@ -344,7 +344,7 @@ namespace ImageSearch.Module
                 {
                     if (imageUrl.StartsWith("/"))
                     {
-                        imageUrl = GetParentHost(parentUrl) + imageUrl.Substring(1, imageUrl.Length - 1);
+                        imageUrl = Regex.Match(parentUrl, "http[s]?://[^/]+", RegexOptions.IgnoreCase).Value + imageUrl;
                     }
                     else
                     {
