@@ -75,31 +75,31 @@ namespace JaldaFen.ImageEffects
             {
                 // Dispose on another instance may have removed the shared folder.
                 Directory.CreateDirectory(TempSavePath);
-                using (Bitmap sImage = EffectHelper.LoadImageFromFile(SubtractImagePath))
-                using (Bitmap dImage = EffectHelper.LoadImageFromFile(SourceImagePath))
+                using (Bitmap subtractImg = EffectHelper.LoadImageFromFile(SubtractImagePath))
+                using (Bitmap sourceImg = EffectHelper.LoadImageFromFile(SourceImagePath))
                 {   
                     // AForge's Subtract needs the overlay to match the source image in width,
                     // height and pixel format.
-                    if (sImage.Width !=dImage.Width||
-                        sImage.Height != dImage.Height||
-                        sImage.PixelFormat != dImage.PixelFormat) 
+                    if (subtractImg.Width !=sourceImg.Width||
+                        subtractImg.Height != sourceImg.Height||
+                        subtractImg.PixelFormat != sourceImg.PixelFormat) 
                     {
                         ResizeEffect reEffect = new ResizeEffect(_appStartPath);
                         reEffect.SourceImagePath = SubtractImagePath;
-                        reEffect.Width = dImage.Width;
-                        reEffect.Height = dImage.Height;
-                        using (Bitmap mapImg= EffectHelper.LoadImageFromFile(reEffect.DoEffectReturnPath()))
-                        using (Bitmap _mapImg = AForge.Imaging.Image.Clone(mapImg, dImage.PixelFormat)) 
-                        using (Bitmap newMap = new Subtract(_mapImg).Apply(dImage))
+                        reEffect.Width = sourceImg.Width;
+                        reEffect.Height = sourceImg.Height;
+                        using (Bitmap subtractImgResize= EffectHelper.LoadImageFromFile(reEffect.DoEffectReturnPath()))
+                        using (Bitmap subtractImg2 = AForge.Imaging.Image.Clone(subtractImgResize, sourceImg.PixelFormat)) 
+                        using (Bitmap result = new Subtract(subtractImg2).Apply(sourceImg))
                         {
-                            newMap.Save(saveFileName.ToString(), ImageFormat.Png);
+                            result.Save(saveFileName.ToString(), ImageFormat.Png);
                         }
                     }
                     else
                     {
-                        using (Bitmap newMap = new Subtract(sImage).Apply(dImage))
+                        using (Bitmap result = new Subtract(subtractImg).Apply(sourceImg))
                         {
-                            newMap.Save(saveFileName.ToString(), ImageFormat.Png);
+                            result.Save(saveFileName.ToString(), ImageFormat.Png);
                         }
                     }
                 }
