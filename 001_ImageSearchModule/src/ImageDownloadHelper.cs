@@ -224,24 +224,24 @@ namespace ImageSearch.Module
                 LoadImages(iamegList, inputUrl);
 
                 //获取下级链接
-                MatchCollection mccc = System.Text.RegularExpressions.Regex.Matches(webstr, "<a[^>]+>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                MatchCollection linkList = System.Text.RegularExpressions.Regex.Matches(webstr, "<a[^>]+>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                 ReportModel rm = new ReportModel();
                 // The reported depth is the segment count minus one, floored at 0. The example
                 // above reports 2.
                 rm.Deepth = deepthList.Count - 1;
                 if (rm.Deepth < 0) rm.Deepth = 0;
-                rm.DoMesssage = string.Format("含链接{0}个,图片{1}个", mccc.Count, iamegList.Count);
+                rm.DoMesssage = string.Format("含链接{0}个,图片{1}个", linkList.Count, iamegList.Count);
                 rm.Url = inputUrl;
 
                 if (CollectStatus != null) CollectStatus(this, rm);
 
-                for (int i = 0; i < mccc.Count; i++)
+                for (int i = 0; i < linkList.Count; i++)
                 {
                     // Double-quoted href values are tried first. Single quotes are only used when
                     // no double-quoted value is found.
-                    var matchedUris = System.Text.RegularExpressions.Regex.Matches(mccc[i].Value, "(?<=href=\")[^\"]+(?=\")", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    if (matchedUris.Count == 0) matchedUris = System.Text.RegularExpressions.Regex.Matches(mccc[i].Value, "(?<=href=')[^']+(?=')", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    var matchedUris = System.Text.RegularExpressions.Regex.Matches(linkList[i].Value, "(?<=href=\")[^\"]+(?=\")", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    if (matchedUris.Count == 0) matchedUris = System.Text.RegularExpressions.Regex.Matches(linkList[i].Value, "(?<=href=')[^']+(?=')", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     else
                     {
                         FenXinHtml(matchedUris[0].Value, inputUrl);
@@ -273,9 +273,9 @@ namespace ImageSearch.Module
                 }
                 return sb.ToString();
             }
-            catch (Exception izx)
+            catch (Exception ex)
             {
-                throw izx;
+                throw ex;
             }
         }
 
